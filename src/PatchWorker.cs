@@ -584,6 +584,7 @@ public class PatchWorker
         if (length <= i)
         {
             Array.Resize(ref atlas._textures, i + 1);
+            Array.Resize(ref atlas._destroyables, i + 1);
             Array.Resize(ref atlas._widths, i + 1);
             Array.Resize(ref atlas._heights, i + 1);
 
