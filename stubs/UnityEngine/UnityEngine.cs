@@ -197,7 +197,7 @@ namespace UnityEngine
         /// </summary>
         public Color32[] GetPixels32(int miplevel)
         {
-            if (!_readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
+            RequireReadable();
 
             var w = Math.Max(width >> miplevel, 1);
             var h = Math.Max(height >> miplevel, 1);
@@ -211,6 +211,11 @@ namespace UnityEngine
             return pixels;
         }
 
+        private void RequireReadable()
+        {
+            if (!_readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
+        }
+
         public Color32[] GetPixels32()
         {
             return GetPixels32(0);
@@ -218,7 +223,7 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors)
         {
-            if (!_readable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
+            RequireReadable();
             if (colors.Length != _pixels.Length) throw new ArgumentException("SetPixels32 called with invalid number of pixels in the array");
 
             colors.CopyTo(_pixels, 0);
@@ -260,8 +265,7 @@ namespace UnityEngine
 
         public void Set(float x, float y)
         {
-            this.x = x;
-            this.y = y;
+            this = new Vector2(x, y);
         }
 
         public static bool operator ==(Vector2 a, Vector2 b)
