@@ -343,7 +343,12 @@ public class PatchWorker
                 {
                     var bundle = AssetBundle.CreateFromFile(path);
 
-                    if (bundle != null) res = bundle.mainAsset as GameObject;
+                    if (bundle != null)
+                    {
+                        res = bundle.mainAsset as GameObject;
+                        // The prefab stays loaded; the bundle is let go so that it can be opened again.
+                        bundle.Unload(false);
+                    }
                 }
             }
 

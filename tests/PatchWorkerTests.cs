@@ -96,7 +96,12 @@ public class PatchWorkerTests
         fromBundle._atlases.Add(new Atlas("from bundle"));
         StandIn.Put("res.bundle", new AssetBundle(fromBundle.gameObject));
         PatchWorker.AtlasPathfinder = path => path == "Assets/Patch/Resources/Patch Resources.prefab" ? "res.bundle" : null;
-        Assert.Equal("from bundle", Restart()._atlases[0]._name);
+        worker = Restart();
+        Assert.Equal("from bundle", worker._atlases[0]._name);
+
+        // The bundle was let go once read, so a locale change opens it again.
+        worker.ChangeLocale();
+        Assert.Equal("from bundle", worker._atlases[0]._name);
     }
 
     [Fact]

@@ -18,6 +18,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> scene = new List<GameObject>();
         internal static readonly Dictionary<string, Object> store = new Dictionary<string, Object>();
         internal static readonly HashSet<Object> loaded = new HashSet<Object>();
+        internal static readonly HashSet<AssetBundle> open = new HashSet<AssetBundle>();
         internal static List<IEnumerator> routines = new List<IEnumerator>();
 
         /// <summary>
@@ -60,6 +61,7 @@ namespace UnityEngine
             scene.Clear();
             store.Clear();
             loaded.Clear();
+            open.Clear();
             routines.Clear();
             Screen.dpi = 0;
             Screen.height = 0;
@@ -163,6 +165,12 @@ namespace UnityEngine
         Clamp,
     }
 
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+    }
+
     public struct Color32
     {
         public byte r, g, b, a;
@@ -185,6 +193,7 @@ namespace UnityEngine
         public int height { get; private set; }
         public TextureFormat format { get; private set; }
         public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
         {
@@ -359,9 +368,12 @@ namespace UnityEngine
 
         public static AssetBundle CreateFromFile(string path)
         {
-            Object bundle;
+            Object asset;
+            var bundle = StandIn.store.TryGetValue(path, out asset) ? asset as AssetBundle : null;
 
-            return StandIn.store.TryGetValue(path, out bundle) ? bundle as AssetBundle : null;
+            // As in the engine, a bundle that is still loaded can't be loaded again until it is
+            // unloaded.
+            return bundle != null && StandIn.open.Add(bundle) ? bundle : null;
         }
 
         /// <summary>
@@ -369,6 +381,7 @@ namespace UnityEngine
         /// </summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
+            StandIn.open.Remove(this);
             if (unloadAllLoadedObjects && mainAsset != null) DestroyImmediate(mainAsset, true);
         }
     }
