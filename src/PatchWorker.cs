@@ -211,9 +211,8 @@ public class PatchWorker
 
 		name += TextureExtension;
 
-		// The fifth argument is true unless PointFilter is set. There are never mipmaps, and
-		// AlphaOnly gives Alpha8.
-		var texture = new Texture2D(w, h, clearAlpha ? TextureFormat.Alpha8 : TextureFormat.ARGB32, false, (flags & TextureFlags.PointFilter) == 0);
+		// There are never mipmaps, and AlphaOnly gives Alpha8.
+		var texture = new Texture2D(w, h, clearAlpha ? TextureFormat.Alpha8 : TextureFormat.ARGB32, false, false);
 
 		if ((flags & (TextureFlags.ClearPixels | TextureFlags.ClearPixelsReadable)) != 0)
 		{
@@ -227,6 +226,7 @@ public class PatchWorker
 		}
 
 		if ((flags & TextureFlags.ClampMode) == TextureFlags.ClampMode) texture.wrapMode = TextureWrapMode.Clamp;
+		if ((flags & TextureFlags.PointFilter) == TextureFlags.PointFilter) texture.filterMode = FilterMode.Point;
 
 		texture.name = name;
 
@@ -469,6 +469,7 @@ public class PatchWorker
         if (www.error != null)
         {
             Debug.LogError("PatchWorker.DownloadAtlas,www.error=" + www.error);
+            www.Dispose();
 
             yield break;
         }
