@@ -498,7 +498,7 @@ public class PatchWorker
             texture = a._textures[0];
             texture.Resize((int)width1, (int)height1, source.format, false);
             texture.SetPixels32(source.GetPixels32(quality));
-            texture.Apply(false, true);
+            texture.Apply(false, !a._dynamic);
             texture.name = source.name + '(' + quality + ')';
 
             // The pixels have been copied, so the bundle and everything loaded from it can go.

@@ -201,7 +201,7 @@ public class PatchWorkerTests
     [Fact]
     public void LoadAtlasByDownload()
     {
-        var copied = new Atlas("a") { _download = true };
+        var copied = new Atlas("a") { _download = true, _dynamic = true };
         var kept = new Atlas("b") { _download = true, _quality = -1 };
         var failed = new Atlas("c") { _download = true };
         var resources = Scene(copied, kept, failed);
@@ -227,6 +227,7 @@ public class PatchWorkerTests
         Assert.Same(placeholder, copied._textures[0]);
         Assert.Equal(new[] { 8, 8 }, new[] { placeholder.width, placeholder.height });
         Assert.Equal(8f, copied._widths[0]);
+        Assert.Equal(64, copied.GetPixels(0).Length);
         Assert.True(source == null);
 
         Assert.Same(bundled, kept._textures[0]);
