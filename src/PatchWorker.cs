@@ -207,12 +207,12 @@ public class PatchWorker
 
 	public Texture2D InstantiateTexture(int w, int h, TextureFlags flags, string name)
 	{
-		var clearAlpha = (flags & TextureFlags.AlphaOnly) == TextureFlags.AlphaOnly;
+		var alphaOnly = (flags & TextureFlags.AlphaOnly) == TextureFlags.AlphaOnly;
 
 		name += TextureExtension;
 
 		// There are never mipmaps, and AlphaOnly gives Alpha8.
-		var texture = new Texture2D(w, h, clearAlpha ? TextureFormat.Alpha8 : TextureFormat.ARGB32, false, false);
+		var texture = new Texture2D(w, h, alphaOnly ? TextureFormat.Alpha8 : TextureFormat.ARGB32, false, false);
 
 		if ((flags & (TextureFlags.ClearPixels | TextureFlags.ClearPixelsReadable)) != 0)
 		{
@@ -408,13 +408,13 @@ public class PatchWorker
 
         for (int i = 0; i < resources._localizedAtlases.Count; i++)
         {
-            var xy = resources._atlasLocales[i];
+            var entry = resources._atlasLocales[i];
 
             // Each entry packs two values: the low 16 bits hold a language value and the high 16
             // bits hold the atlas slot it replaces. For example, (3 << 16) | 5 swaps slot 3 when
             // the current language equals 5.
-            if ((xy & 65535) == ((Int32)loc))
-                _atlases[xy >> 16] = resources._localizedAtlases[i];
+            if ((entry & 65535) == ((Int32)loc))
+                _atlases[entry >> 16] = resources._localizedAtlases[i];
         }
     }
 
@@ -429,12 +429,12 @@ public class PatchWorker
 
         for (var i = 0; i < resources._localizedStrings.Count; i++)
         {
-            var Ij = resources._stringLocales[i];
+            var entry = resources._stringLocales[i];
 
             // This uses the same packing as the atlases: the low 16 bits are the language and the
             // high 16 bits are the string index to overwrite.
-            if ((Ij & 65535) == ((Int32)loc))
-                _strings[Ij >> 16] = resources._localizedStrings[i];
+            if ((entry & 65535) == ((Int32)loc))
+                _strings[entry >> 16] = resources._localizedStrings[i];
         }
     }
 
@@ -647,16 +647,16 @@ public class PatchWorker
 
     public void RemoveAtlas(Atlas atlas, int i)
     {
-        var a = atlas._textures[i];
+        var texture = atlas._textures[i];
 
         // The shared null texture is never unloaded or destroyed, because every freed slot points
         // at it.
-        if (a != Atlas._nullTexture)
+        if (texture != Atlas._nullTexture)
         {
             if (!atlas._destroyables[i])
-                Resources.UnloadAsset(a);
+                Resources.UnloadAsset(texture);
             else
-                Object.DestroyImmediate(a, true);
+                Object.DestroyImmediate(texture, true);
         }
 
         atlas.FreeTexture(i);
@@ -666,14 +666,14 @@ public class PatchWorker
     {
         for (var i = 0; i < atlas._textures.Length; i++)
         {
-            var a = atlas._textures[i];
+            var texture = atlas._textures[i];
 
-            if (a != Atlas._nullTexture)
+            if (texture != Atlas._nullTexture)
             {
                 if (!atlas._destroyables[i])
-                    Resources.UnloadAsset(a);
+                    Resources.UnloadAsset(texture);
                 else
-                    Object.DestroyImmediate(a, true);
+                    Object.DestroyImmediate(texture, true);
             }
         }
 
@@ -920,39 +920,39 @@ public class PatchWorker
         public int AllocTexture(Texture2D texture, bool destroyable, int width, int height)
         {
             // Adding a texture that is already present returns its existing slot.
-            var a = Array.IndexOf(_textures, texture);
+            var i = Array.IndexOf(_textures, texture);
 
-            if (a >= 0) return a;
+            if (i >= 0) return i;
 
-            for (a = 0; a < _textures.Length; a++)
+            for (i = 0; i < _textures.Length; i++)
             {
                 // An empty slot with the same dimensions is preferred first. After that comes any
                 // empty slot, and only then is the arrays grown.
-                if (_textures[a] == _nullTexture && _widths[a] == width && _heights[a] == height) break;
+                if (_textures[i] == _nullTexture && _widths[i] == width && _heights[i] == height) break;
             }
 
-            if (a == _textures.Length)
+            if (i == _textures.Length)
             {
-                for (a = 0; a < _textures.Length; a++)
+                for (i = 0; i < _textures.Length; i++)
                 {
-                    if (_textures[a] == _nullTexture) break;
+                    if (_textures[i] == _nullTexture) break;
                 }
             }
 
-            if (a == _textures.Length)
+            if (i == _textures.Length)
             {
-                Array.Resize(ref _textures, a + 1);
-                Array.Resize(ref _destroyables, a + 1);
-                Array.Resize(ref _widths, a + 1);
-                Array.Resize(ref _heights, a + 1);
+                Array.Resize(ref _textures, i + 1);
+                Array.Resize(ref _destroyables, i + 1);
+                Array.Resize(ref _widths, i + 1);
+                Array.Resize(ref _heights, i + 1);
             }
 
-            _textures[a] = texture;
-            _destroyables[a] = destroyable;
-            _widths[a] = width;
-            _heights[a] = height;
+            _textures[i] = texture;
+            _destroyables[i] = destroyable;
+            _widths[i] = width;
+            _heights[i] = height;
 
-            return a;
+            return i;
         }
 
         public int InsertTexture(int i, Texture2D texture, bool destroyable, int width, int height)
@@ -1189,18 +1189,18 @@ public class PatchWorker
 
         public override string ToString()
         {
-            var a = "Atlas: " + _name + ',' + _textures.Length + '\n';
+            var text = "Atlas: " + _name + ',' + _textures.Length + '\n';
 
             for (int i = 0; i < _textures.Length; i++)
             {
-                a += i + "]=";
+                text += i + "]=";
 
                 if (_textures[i] != null)
-                    a += _textures[i].name + ",w=" + _widths[i] + ",h=" + _heights[i] + '\n';
+                    text += _textures[i].name + ",w=" + _widths[i] + ",h=" + _heights[i] + '\n';
                 else
-                    a += "(null)";
+                    text += "(null)";
             }
-            return a;
+            return text;
         }
     }
 }
