@@ -490,13 +490,11 @@ public class PatchWorker
             // Quality is used as a mip level. Each level halves both sides, so at quality 1 a
             // 1024x512 source becomes 512x256 and is filled from mip 1 of the source.
             var f = PowerOfTwos[quality];
-            var width1 = width / f;
-            var height1 = height / f;
 
             // The 1x1 placeholder made by LoadTexture is resized in place, so references already
             // handed out stay valid.
             texture = a._textures[0];
-            texture.Resize((int)width1, (int)height1, source.format, false);
+            texture.Resize(width / f, height / f, source.format, false);
             texture.SetPixels32(source.GetPixels32(quality));
             texture.Apply(false, !a._dynamic);
             texture.name = source.name + '(' + quality + ')';
@@ -1049,10 +1047,8 @@ public class PatchWorker
                 {
                     var source = texture;
                     var f = PowerOfTwos[quality];
-                    var width1 = width / f;
-                    var height1 = height / f;
 
-                    texture = PatchBehaviour._worker.InstantiateTexture((int)width1, (int)height1, source.format == TextureFormat.Alpha8 ? TextureFlags.AlphaOnly : TextureFlags.None, source.name + '(' + quality + ')');
+                    texture = PatchBehaviour._worker.InstantiateTexture((int)(width / f), (int)(height / f), source.format == TextureFormat.Alpha8 ? TextureFlags.AlphaOnly : TextureFlags.None, source.name + '(' + quality + ')');
                     texture.SetPixels32(source.GetPixels32(quality));
                     texture.Apply(false, !_dynamic);
                     instantiated = true;
@@ -1095,10 +1091,8 @@ public class PatchWorker
                     {
                         var source = texture;
                         var f = PowerOfTwos[quality];
-                        var width1 = width / f;
-                        var height1 = height / f;
 
-                        texture = PatchBehaviour._worker.InstantiateTexture((int)width1, (int)height1, source.format == TextureFormat.Alpha8 ? TextureFlags.AlphaOnly : TextureFlags.None, source.name + '(' + quality + ')');
+                        texture = PatchBehaviour._worker.InstantiateTexture((int)(width / f), (int)(height / f), source.format == TextureFormat.Alpha8 ? TextureFlags.AlphaOnly : TextureFlags.None, source.name + '(' + quality + ')');
                         texture.SetPixels32(source.GetPixels32(quality));
                         texture.Apply(false, !_dynamic);
                         instantiated = true;

@@ -66,9 +66,9 @@ namespace DRADAVIO.Client
             sessionType_ = sessionType;
             room_ = room;
             isValid_ = true;
-            // Due time 60000 ms with period -1 runs OnInvalidTime once, one minute after creation,
-            // and never again; the state argument 0 is ignored by the callback.
-            invalidTimer_ = new System.Threading.Timer(this.OnInvalidTime, 0, 60000, -1);
+            // Due time 60000 ms with an infinite period runs OnInvalidTime once, one minute after
+            // creation, and never again; the state argument 0 is ignored by the callback.
+            invalidTimer_ = new System.Threading.Timer(this.OnInvalidTime, 0, 60000, System.Threading.Timeout.Infinite);
         }
 
         public uint GetRoomId()
